@@ -1,0 +1,9 @@
+namespace CertificateFactory
+{
+    public enum CertificateValidationResult
+    {
+        PASS,
+        FAIL,
+        NONE
+    }
+}

@@ -2,8 +2,8 @@ using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
-using System.Windows.Controls;
 
 namespace CertificateCreator.DataBase
 {
@@ -45,6 +45,9 @@ namespace CertificateCreator.DataBase
             string dbNameParam = dbName == null ? this.db : dbName;
             connection = new SqliteConnection($"Filename={dbNameParam}");
             connection.Open();
+            // The schema file beside the program makes any missing table or view.
+            using (SqliteCommand schema = new SqliteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")), connection))
+                schema.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -88,7 +91,7 @@ namespace CertificateCreator.DataBase
             String Sql = $"SELECT {Columns} FROM {table_name}";
             DataTable dt = new DataTable();
 
-            if (filter != null)
+            if (!string.IsNullOrWhiteSpace(filter))
             {
                 // A space-separated token such as ":nazwa" loses its colon when the rest names a
                 // column. ":nazwa=1" is left as it is, since "nazwa=1" is not a column.
@@ -271,7 +274,7 @@ namespace CertificateCreator.DataBase
             {
 
                 // Keeps the table's column order, which RemovePrimaryKey and UpdateData depend on.
-                ColumnDefinition newCol = new ColumnDefinition() { Name = column.ColumnName, Value = row.Row.Field<String>(column.ColumnName) };
+                ColumnDefinition newCol = new ColumnDefinition() { Name = column.ColumnName, Value = row.Row[column.ColumnName].ToString() };
 
                 switch (column.DataType.ToString())
                 {

@@ -52,6 +52,7 @@ namespace CertificateCreator.Tests
             row["nazwa"] = "1C";
             Assert.True(db.UpdateData("klasy", LocalDB.BuilRow(row).ToArray()));
             Assert.Equal("1C", Cell(db.GetData("klasy", $"  id={klasa1}").DefaultView[0], "nazwa"));
+            Assert.Equal(klasa1.ToString(), Cell(db.GetData("klasy", "nazwa='1C'").DefaultView[0], "id"));
 
             AddRow("uczniowie", ("imie_nazwisko", "Anna"), ("klasa_id", klasa1));
             AddRow("uczniowie", ("imie_nazwisko", "Piotr"), ("klasa_id", klasa2));

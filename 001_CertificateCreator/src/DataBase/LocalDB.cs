@@ -109,7 +109,6 @@ namespace CertificateCreator.DataBase
                     }
                 }
                 filter = String.Join(" ", split);
-                filter = filter.ToLower();
                 Sql += $" WHERE {filter}";
             }
 

@@ -57,12 +57,12 @@ namespace CertificateCreator.DataBase
         public List<string> GetColumns(string table_name)
         {
             string Sql = "SELECT name FROM PRAGMA_TABLE_INFO(:tableName);";
-            SqliteCommand command = new SqliteCommand(Sql, connection);
+            using SqliteCommand command = new SqliteCommand(Sql, connection);
             command.Parameters.AddWithValue(":tableName", table_name);
 
             // Read the Columns
             List<string> columns = new List<string>();
-            SqliteDataReader rdr = command.ExecuteReader();
+            using SqliteDataReader rdr = command.ExecuteReader();
             while (rdr.Read())
                 columns.Add((string)rdr[0]);
             return columns;

@@ -286,11 +286,11 @@ namespace CertificateCreator
 
         /// <summary>
         /// Space deletes the selected class after a Yes; Handled stops the grid from also treating
-        /// Space as input.
+        /// Space as input. In a cell being edited, Space is typed as text.
         /// </summary>
         private void dataGridKlasy_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Space)
+            if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedKlasa);
                 if (MessageBox.Show($"Czy chcesz usunąć zaznaczoną klasę '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
@@ -401,7 +401,7 @@ namespace CertificateCreator
 
         private void dataGridSprawdziany_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Space)
+            if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedSprawdzian);
                 if (MessageBox.Show($"Czy chcesz usunąć zaznaczony sprawdzian '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
@@ -500,7 +500,7 @@ namespace CertificateCreator
 
         private void dataGridUczniowie_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Space)
+            if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedUczen);
                 if (MessageBox.Show($"Czy chcesz usunąć ucznia '{columns.Find((x) => x.Name == "imie_nazwisko").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
@@ -625,7 +625,7 @@ namespace CertificateCreator
 
         private void dataGridCertyfikaty_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Space)
+            if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedCertyfikat);
                 string certyfikatId = columns.Find((x) => x.Name == "id").Value;

@@ -293,7 +293,7 @@ namespace CertificateCreator
             if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedKlasa);
-                if (MessageBox.Show($"Czy chcesz usunąć zaznaczoną klasę '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (columns != null && MessageBox.Show($"Czy chcesz usunąć zaznaczoną klasę '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     try
                     {
@@ -404,9 +404,16 @@ namespace CertificateCreator
             if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedSprawdzian);
-                if (MessageBox.Show($"Czy chcesz usunąć zaznaczony sprawdzian '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (columns != null && MessageBox.Show($"Czy chcesz usunąć zaznaczony sprawdzian '{columns.Find((x) => x.Name == "nazwa").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
-                    db.DeleteData("sprawdziany", LocalDB.BuilRow(selectedSprawdzian).ToArray());
+                    try
+                    {
+                        db.DeleteData("sprawdziany", LocalDB.BuilRow(selectedSprawdzian).ToArray());
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show($"Nie mogę usunąć rekordu, {ex.Message}");
+                    }
                     sprawdzianyRefreshGrid();
                 }
                 e.Handled = true;
@@ -503,7 +510,7 @@ namespace CertificateCreator
             if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedUczen);
-                if (MessageBox.Show($"Czy chcesz usunąć ucznia '{columns.Find((x) => x.Name == "imie_nazwisko").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (columns != null && MessageBox.Show($"Czy chcesz usunąć ucznia '{columns.Find((x) => x.Name == "imie_nazwisko").Value}'?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     try
                     {
@@ -628,8 +635,8 @@ namespace CertificateCreator
             if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is TextBox))
             {
                 List<ColumnDefinition> columns = LocalDB.BuilRow(selectedCertyfikat);
-                string certyfikatId = columns.Find((x) => x.Name == "id").Value;
-                if (MessageBox.Show($"Czy chcesz usunąć zaznaczony certyfikat '{columns.Find((x) => x.Name == "pin").Value}', id: {certyfikatId} ?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                string certyfikatId = columns?.Find((x) => x.Name == "id").Value;
+                if (columns != null && MessageBox.Show($"Czy chcesz usunąć zaznaczony certyfikat '{columns.Find((x) => x.Name == "pin").Value}', id: {certyfikatId} ?", "UWAGA", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     // Only the id is given; DeleteData never reads Type, so leaving it at its
                     // default does not change the query.

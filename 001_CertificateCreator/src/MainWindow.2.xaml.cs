@@ -317,6 +317,9 @@ namespace CertificateCreator
         private void dataGridKlasy_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             selectedKlasa = dataGridKlasy.SelectedItem as DataRowView;
+            // A new row has no id until it is saved, so it counts as no selection.
+            if (selectedKlasa?.IsNew == true)
+                selectedKlasa = null;
             if (selectedKlasa != null)
             {
                 dataGridSprawdziany.IsEnabled = true;
@@ -428,6 +431,9 @@ namespace CertificateCreator
         private void dataGridSprawdziany_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             selectedSprawdzian = dataGridSprawdziany.SelectedItem as DataRowView;
+            // A new row has no id until it is saved, so it counts as no selection.
+            if (selectedSprawdzian?.IsNew == true)
+                selectedSprawdzian = null;
             if (selectedSprawdzian == null)
             {
                 ButtonGenerateCertificates.IsEnabled = false;

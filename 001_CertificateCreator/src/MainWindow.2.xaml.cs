@@ -603,10 +603,14 @@ namespace CertificateCreator
                 numberOfCertificatesInRow++;
             }
             // The last row and page are never closed inside the loop, because that only happens
-            // when a further item arrives.
-            stack1.Children.Add(stack2);
-            ((System.Windows.Markup.IAddChild)page_pc).AddChild(page_fp);
-            doc.Pages.Add(page_pc);            
+            // when a further item arrives. With nothing selected there is no page, and the preview
+            // is empty.
+            if (stack1 != null)
+            {
+                stack1.Children.Add(stack2);
+                ((System.Windows.Markup.IAddChild)page_pc).AddChild(page_fp);
+                doc.Pages.Add(page_pc);
+            }
 
             // Show a window containing the preview
             System.Windows.Controls.DocumentViewer docViewer = new System.Windows.Controls.DocumentViewer();
@@ -730,9 +734,13 @@ namespace CertificateCreator
                 stackRow.Children.Add(sn);
                 numberOfSNInRow++;
             }
-            stack1.Children.Add(stackRow);
-            ((System.Windows.Markup.IAddChild)page_pc).AddChild(page_fp);
-            doc.Pages.Add(page_pc);
+            // Zero pages give no page, and the preview is empty.
+            if (stack1 != null)
+            {
+                stack1.Children.Add(stackRow);
+                ((System.Windows.Markup.IAddChild)page_pc).AddChild(page_fp);
+                doc.Pages.Add(page_pc);
+            }
 
             // Show a window containing the preview
             System.Windows.Controls.DocumentViewer docViewer = new System.Windows.Controls.DocumentViewer();

@@ -26,7 +26,7 @@ namespace CertificateCreator
             };
             // The QR code holds the still-encrypted text, so a scan returns ciphertext that must
             // pass through Certificate.Decrypt again.
-            System.Drawing.Bitmap result = barcodeWriter.Write(encryptedCertificate);
+            using System.Drawing.Bitmap result = barcodeWriter.Write(encryptedCertificate);
             // The 512×512 bitmap is painted as a brush, so it is scaled down to fill the 200×200
             // Frame.
             qrCodeImage.Background = new System.Windows.Media.ImageBrush(BitmapConversion.ToWpfBitmap(result));

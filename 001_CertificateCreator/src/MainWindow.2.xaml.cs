@@ -104,6 +104,7 @@ namespace CertificateCreator
             db1.Open();
 
             dataGridKlasy.DataContext = db1.GetData("klasy").DefaultView;
+            db1.Connection.Dispose();
         }
 
         /// <summary>

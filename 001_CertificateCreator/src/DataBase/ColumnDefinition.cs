@@ -1,6 +1,8 @@
 using System;
 
-namespace CertificateCreator.DataBase
+// A second LocalDB and ColumnDefinition, apart from the pair in LocalDB.cs that the window uses;
+// their own namespace lets both pairs compile.
+namespace CertificateCreator.DataBase.Keyed
 {
     /// <summary>
     /// One column of a row; Value is kept as text whatever Type is.

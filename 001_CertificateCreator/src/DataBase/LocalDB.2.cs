@@ -5,7 +5,9 @@ using System.Data;
 using System.Data.Common;
 
 
-namespace CertificateCreator.DataBase
+// A second LocalDB and ColumnDefinition, apart from the pair in LocalDB.cs that the window uses;
+// their own namespace lets both pairs compile.
+namespace CertificateCreator.DataBase.Keyed
 {
     /// <summary>
     /// Wraps a single SQLite connection; Open must be called before any query or command.

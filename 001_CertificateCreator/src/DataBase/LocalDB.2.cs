@@ -40,7 +40,7 @@ namespace CertificateCreator.DataBase.Keyed
         /// </summary>
         public DataTable GetData(string table, string filter = null)
         {
-            SqliteCommand command = Connection.CreateCommand();
+            using SqliteCommand command = Connection.CreateCommand();
             if (string.IsNullOrWhiteSpace(filter))
             {
                 command.CommandText = string.Format("select * from {0}", table);
@@ -50,7 +50,7 @@ namespace CertificateCreator.DataBase.Keyed
                 command.CommandText = string.Format("select * from {0} where {1}", table, filter);
             }
 
-            SqliteDataReader reader = command.ExecuteReader();
+            using SqliteDataReader reader = command.ExecuteReader();
             DataSet dataSet = new DataSet();
             DataTable dataTable = new DataTable(table);
             dataTable.Load(reader);

@@ -5,8 +5,8 @@ using System.Data;
 using System.Data.Common;
 
 
-// A second LocalDB and ColumnDefinition, apart from the pair in LocalDB.cs that the window uses;
-// their own namespace lets both pairs compile.
+// A second LocalDB and ColumnDefinition, apart from the pair in DataBase/LocalDB.cs that the
+// window uses; their own namespace lets both pairs compile.
 namespace CertificateCreator.DataBase.Keyed
 {
     /// <summary>

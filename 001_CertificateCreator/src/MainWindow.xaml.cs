@@ -559,7 +559,7 @@ namespace CertificateCreator
             int numberOfColumns = 2;
             System.Windows.Documents.FixedPage page_fp = null;
             System.Windows.Documents.PageContent page_pc = null;
-            System.Windows.Controls.StackPanel stack1 = null, stack2 = null;
+            System.Windows.Controls.StackPanel stack1 = null, stackRow = null;
             int numberOfCertificatesInColumn = 0, numberOfCertificatesInRow = 0;
             foreach (DataRowView certyfikat in dataGridCertyfikaty.SelectedItems.OfType<DataRowView>())
             {
@@ -571,7 +571,7 @@ namespace CertificateCreator
                 {
                     numberOfCertificatesInRow = 0;
                     numberOfCertificatesInColumn++;
-                    stack1.Children.Add(stack2);
+                    stack1.Children.Add(stackRow);
                 }
                 // The row counter was reset just above, so resetting this counter leaves both at
                 // zero and the next check starts a fresh page.
@@ -597,10 +597,10 @@ namespace CertificateCreator
                 }
                 if (numberOfCertificatesInRow == 0)
                 {
-                    stack2 = new StackPanel() { Orientation = System.Windows.Controls.Orientation.Horizontal };
+                    stackRow = new StackPanel() { Orientation = System.Windows.Controls.Orientation.Horizontal };
                 }
                 string encrypted = LocalDB.BuilRow(certyfikat)?.Find((x) => x.Name == "certyfikat").Value;
-                stack2.Children.Add(new CetificateControl(encrypted));
+                stackRow.Children.Add(new CetificateControl(encrypted));
                 numberOfCertificatesInRow++;
             }
             // The last row and page are never closed inside the loop, because that only happens
@@ -608,7 +608,7 @@ namespace CertificateCreator
             // is empty.
             if (stack1 != null)
             {
-                stack1.Children.Add(stack2);
+                stack1.Children.Add(stackRow);
                 ((System.Windows.Markup.IAddChild)page_pc).AddChild(page_fp);
                 doc.Pages.Add(page_pc);
             }
